@@ -1,0 +1,75 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Threading;
+using System.Windows.Forms;
+using GlobalParams;
+using OCR340Library;
+using OCR3_4;
+using Xunit;
+
+// One class: the tests share GlobalStatic and ConfigInfo, so they must not run in parallel.
+public class OcrTests
+{
+    // Draws black words on white, then renames the file into dir so it is never read half-written.
+    static string Push(string dir, string name, string text)
+    {
+        string tmp = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".tmp");
+        using (Bitmap b = new Bitmap(900, 200))
+        using (Graphics g = Graphics.FromImage(b))
+        using (Font f = new Font("DejaVu Sans", 60, FontStyle.Bold))
+        {
+            g.Clear(Color.White);
+            g.DrawString(text, f, Brushes.Black, 20, 40);
+            b.Save(tmp, System.Drawing.Imaging.ImageFormat.Png);
+        }
+        File.Move(tmp, Path.Combine(dir, name));
+        return Path.Combine(dir, name);
+    }
+
+    static void Wait(Func<bool> done)
+    {
+        DateTime end = DateTime.Now.AddSeconds(60);
+        while (!done())
+        {
+            Assert.True(DateTime.Now < end, "timed out");
+            Application.DoEvents();
+            Thread.Sleep(100);
+        }
+    }
+
+    // A new AppData folder with its OCR3_4 data folder.
+    static string NewAppData()
+    {
+        string appData = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+        Directory.CreateDirectory(Path.Combine(appData, "OCR3_4"));
+        return appData;
+    }
+
+    [Fact]
+    public void StartLogsAndTurnsPushedImageIntoText()
+    {
+        string dir = Path.Combine(NewAppData(), "OCR3_4");
+        ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + typeof(Form1).Assembly.Location + "\"");
+        info.UseShellExecute = false;
+        info.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.GetDirectoryName(dir);
+        using (Process p = Process.Start(info))
+        {
+            try
+            {
+                string log = Path.Combine(dir, "OCR3_4.log");
+                Wait(() => File.Exists(log) && File.ReadAllText(log).Contains("#154"));
+                string image = Push(dir, "hello.png", "HELLO 340");
+                string txt = Path.Combine(dir, "hello.txt");
+                Wait(() => !File.Exists(image) && File.Exists(txt));
+                Assert.Contains("HELLO 340", File.ReadAllText(txt));
+            }
+            finally
+            {
+                p.Kill();
+            }
+        }
+    }
+}
