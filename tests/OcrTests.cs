@@ -72,4 +72,78 @@ public class OcrTests
             }
         }
     }
+
+    // Points the program's settings at a new AppData folder and returns its data folder.
+    static string UseNewAppData()
+    {
+        GlobalStatic.AppData = NewAppData();
+        ConfigInfo.OcrPath = Path.Combine(GlobalStatic.AppData, "OCR3_4");
+        return ConfigInfo.OcrPath;
+    }
+
+    [Fact]
+    public void WindowShowsConfidenceAndCloseStopsService()
+    {
+        string dir = UseNewAppData();
+        Form1 form = new Form1();
+        form.Show();
+        Push(dir, "a.png", "HELLO 340");
+        Control label = form.Controls["lb_demo"];
+        Wait(() => label.Text.EndsWith("%"));
+        Assert.InRange(decimal.Parse(label.Text.TrimEnd('%', ' ')), 50, 100);
+        form.Close();
+        string image = Push(dir, "b.png", "HELLO 340");
+        Thread.Sleep(3000);
+        Assert.True(File.Exists(image));
+    }
+
+    [Fact]
+    public void ServiceLogsBadFileKeepsCopiesAndScoresBlankAsZero()
+    {
+        string dir = UseNewAppData();
+        ConfigInfo.IsSave = true;
+        List<decimal> got = new List<decimal>();
+        HelperOcr340 helper = new HelperOcr340();
+        helper.OcrMessage += delegate(decimal dec) { lock (got) got.Add(dec); };
+        File.WriteAllText(Path.Combine(dir, "bad.png"), "not an image");
+        Push(dir, "good.png", "HELLO 340");
+        Push(dir, "blank.png", "");
+        helper.StartService();
+        try
+        {
+            Wait(() => Directory.GetFiles(dir, "*.png").Length == 0);
+        }
+        finally
+        {
+            helper.StopService();
+            ConfigInfo.IsSave = false;
+        }
+        Assert.Contains("OCR识别错误 " + Path.Combine(dir, "bad.png"), File.ReadAllText(Path.Combine(dir, "OCR3_4.log")));
+        Assert.Equal(2, got.Count);
+        Assert.Contains(0m, got);
+        Assert.Contains(got, d => d > 0.5m);
+        Assert.Equal(3, Directory.GetFiles(Path.Combine(dir, "Save")).Length);
+    }
+
+    [Fact]
+    public void SettingsTakeIsSaveFromExeConfigOrKeepIt()
+    {
+        string dir = NewAppData();
+        GlobalStatic.AppData = dir;
+        GlobalStatic.AppStartFile = Path.Combine(dir, "on.exe");
+        File.WriteAllText(GlobalStatic.AppStartFile, "");
+        File.WriteAllText(GlobalStatic.AppStartFile + ".config",
+            "<configuration><appSettings><add key=\"IsSave\" value=\"true\" /></appSettings></configuration>");
+        ConfigInfo.IsSave = false;
+        ConfigInfo.InitalParm();
+        Assert.True(ConfigInfo.IsSave);
+        Assert.Equal(Path.Combine(dir, "OCR3_4"), ConfigInfo.OcrPath);
+
+        GlobalStatic.AppStartFile = Path.Combine(dir, "none.exe");
+        File.WriteAllText(GlobalStatic.AppStartFile, "");
+        File.WriteAllText(GlobalStatic.AppStartFile + ".config", "<configuration />");
+        ConfigInfo.IsSave = true;
+        ConfigInfo.InitalParm();
+        Assert.True(ConfigInfo.IsSave);
+    }
 }
