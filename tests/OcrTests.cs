@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using GlobalParams;
@@ -65,12 +66,43 @@ public class OcrTests
                 string txt = Path.Combine(dir, "hello.txt");
                 Wait(() => !File.Exists(image) && File.Exists(txt));
                 Assert.Contains("HELLO 340", File.ReadAllText(txt));
+                // Closed long before its 30 minutes, the program must end.
+                ProcessStartInfo search = new ProcessStartInfo("xdotool", "search --name OCR");
+                search.UseShellExecute = false;
+                search.RedirectStandardOutput = true;
+                using (Process x = Process.Start(search))
+                {
+                    CloseWindow(long.Parse(x.StandardOutput.ReadLine()));
+                }
+                Assert.True(p.WaitForExit(10000));
             }
             finally
             {
-                p.Kill();
+                if (!p.HasExited)
+                {
+                    p.Kill();
+                }
             }
         }
+    }
+
+    [DllImport("libX11.so.6")] static extern IntPtr XOpenDisplay(IntPtr name);
+    [DllImport("libX11.so.6")] static extern long XInternAtom(IntPtr display, string name, bool onlyIfExists);
+    [DllImport("libX11.so.6")] static extern int XSendEvent(IntPtr display, long window, bool propagate, long mask, long[] ev);
+    [DllImport("libX11.so.6")] static extern int XCloseDisplay(IntPtr display);
+
+    // Sends the window what a window manager sends when a user closes it: WM_DELETE_WINDOW.
+    static void CloseWindow(long window)
+    {
+        IntPtr display = XOpenDisplay(IntPtr.Zero);
+        long[] ev = new long[24];
+        ev[0] = 33; // ClientMessage
+        ev[4] = window;
+        ev[5] = XInternAtom(display, "WM_PROTOCOLS", false);
+        ev[6] = 32;
+        ev[7] = XInternAtom(display, "WM_DELETE_WINDOW", false);
+        XSendEvent(display, window, false, 0, ev);
+        XCloseDisplay(display);
     }
 
     // Points the program's settings at a new AppData folder and returns its data folder.

@@ -125,6 +125,8 @@ namespace OCR3_4
                     }
                     ));
                 thread.Priority = ThreadPriority.Highest;
+                // Ends with the process when the form is closed sooner.
+                thread.IsBackground = true;
                 thread.Start();
             }
             catch (Exception ex)
