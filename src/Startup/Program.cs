@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.Diagnostics;
 using System.Windows.Forms;
 using OCR340Library;
@@ -18,15 +17,15 @@ namespace Startup
         {
             try
             {
-                System.Diagnostics.Process process = System.Diagnostics.Process.GetCurrentProcess();
+                Process process = Process.GetCurrentProcess();
                 #region *** 砍死無正常關閉的舊版進程 ***
                 RecallProcess(process);
                 #endregion
-                GlobalParams.GlobalStatic.AppStartFile = Application.ExecutablePath;
-                GlobalParams.GlobalStatic.AppData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-                GlobalParams.ConfigInfo.IsSave = false;
+                GlobalStatic.AppStartFile = Application.ExecutablePath;
+                GlobalStatic.AppData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+                ConfigInfo.IsSave = false;
                 //===== 讀取設定檔 =====
-                GlobalParams.ConfigInfo.InitalParm();
+                ConfigInfo.InitalParm();
 
                 // These two calls must come before any form is created, so they run before Form1
                 // is built.
@@ -67,7 +66,7 @@ namespace Startup
                 Process p = processes[i];
                 if (p.StartInfo != null)
                 {
-                    string pname = ((Process)p).ProcessName.ToLower();
+                    string pname = p.ProcessName.ToLower();
                     if (pname.EndsWith(".exe"))
                     {
                         pname = pname.Substring(0, pname.Length - 4);
@@ -78,7 +77,7 @@ namespace Startup
                     }
                     // Only copies with the same normalized name are killed; the Id check keeps the
                     // current process alive.
-                    if (pname == name && ((Process)p).Id != ((Process)o).Id)
+                    if (pname == name && p.Id != ((Process)o).Id)
                     {
                         // A failed Kill is ignored so the loop still reaches the remaining
                         // processes.
@@ -92,7 +91,7 @@ namespace Startup
                         }
                     }
                 }
-                ((Component)p).Dispose();
+                p.Dispose();
             }
         }
     }
