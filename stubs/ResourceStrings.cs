@@ -1,5 +1,5 @@
 // Stand-in for the program's hidden string table, which is not here: it returns "#" and the id.
-namespace M0GugyG7UKJTfX8WOO
+namespace HiddenStrings
 {
     public static class ResourceStrings
     {

@@ -32,7 +32,7 @@ namespace Startup
                 Application.EnableVisualStyles();
                 Application.SetCompatibleTextRenderingDefault(false);
                 Form1 fm = new Form1();
-                LogFile.WriteLog(M0GugyG7UKJTfX8WOO.ResourceStrings.GetString(154));
+                LogFile.WriteLog(HiddenStrings.ResourceStrings.GetString(154));
                 Application.Run(fm);
                 
             }
